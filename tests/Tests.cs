@@ -134,4 +134,41 @@ public unsafe class Tests
 		Module1.setWindowRect(&rect);
 		Assert.Equal(new Rectangle(500, 10, -100, 10), Module1.g_rect);
 	}
+
+	[Fact]
+	public void StartsMediaCenterOnThePageOnce()
+	{
+		string windows = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "ehome")).Parent.FullName;
+		string started = windows + "/started";
+		File.WriteAllText(windows + "/ehome/ehTray.exe", "#!/bin/sh\necho \"$@\" >> " + started + "\n");
+		Process.Start("chmod", "+x " + windows + "/ehome/ehTray.exe").WaitForExit();
+		Environment.SetEnvironmentVariable("WINDIR", windows);
+		using (Start("StartMC=1\nStartPage=TV Guide\n"))
+		{
+			Assert.True(Pump(() => File.Exists(started), 5));
+			Pump(() => false, 2);
+			Assert.Equal("/nav:2\n", File.ReadAllText(started));
+		}
+		File.Delete(started);
+		using (Start("StartMC=1\nStartPage=Radio\n"))
+		{
+			Assert.True(Pump(() => File.Exists(started), 5));
+			Assert.Equal("/nav:0\n", File.ReadAllText(started));
+		}
+		File.Delete(started);
+		Process tray = Process.Start("xmessage", "-name 'Media Center Tray Applet' tray");
+		try
+		{
+			Assert.True(Pump(() => Find("Media Center Tray Applet") != null, 5));
+			using (Start("StartMC=1\n"))
+			{
+				Assert.True(Pump(() => Module1.g_mcStarted, 5));
+				Assert.False(File.Exists(started));
+			}
+		}
+		finally
+		{
+			tray.Kill();
+		}
+	}
 }
