@@ -171,4 +171,36 @@ public unsafe class Tests
 			tray.Kill();
 		}
 	}
+
+	static string Geometry()
+	{
+		Process info = Process.Start(new ProcessStartInfo("xwininfo", "-id " + (long)Find("eHome Render Window")) { UseShellExecute = false, RedirectStandardOutput = true });
+		return Regex.Match(info.StandardOutput.ReadToEnd(), "-geometry (.*)").Groups[1].Value;
+	}
+
+	[Fact]
+	public void KeepsTheWindowAtTheRectangle()
+	{
+		Process window = Process.Start("xmessage", "-name 'eHome Render Window' -geometry 200x100+300+200 window");
+		try
+		{
+			Assert.True(Pump(() => Find("eHome Render Window") != null, 5));
+			string rect = "Left=100\nTop=50\nRight=740\nBottom=410\n";
+			using (Start("WatchMC=0\n" + rect))
+			{
+				Pump(() => false, 2);
+				Assert.Equal("200x100+300+200", Geometry());
+			}
+			using (Start("WatchMC=1\n" + rect))
+			{
+				Assert.True(Pump(() => Geometry() == "640x360+100+50", 5));
+				Module1.MoveWindow(Find("eHome Render Window"), 0, 0, 50, 50, 1);
+				Assert.True(Pump(() => Geometry() == "640x360+100+50", 5));
+			}
+		}
+		finally
+		{
+			window.Kill();
+		}
+	}
 }
