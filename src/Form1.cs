@@ -97,9 +97,9 @@ namespace Maxifier
 			Module1.g_startMC = Module1.doReadIni(A("Settings"), A("StartMC"), 0, file) != 0;
 			Module1.g_watchMC = Module1.doReadIni(A("Settings"), A("WatchMC"), 0, file) != 0;
 			Module1.g_showMethod = Module1.doReadIni(A("Settings"), A("ShowMethod"), 0, file);
-			fixed (sbyte* page = Module1.g_startPage.text)
+			fixed (sbyte* text = Module1.g_startPage.text)
 			{
-				Module1.doReadIni(A("Settings"), A("StartPage"), A("Start Page"), file, page, sizeof(StartPageBuffer));
+				Module1.doReadIni(A("Settings"), A("StartPage"), A("Start Page"), file, text, sizeof(StartPageBuffer));
 			}
 			tagRECT rect;
 			int* edge = &rect.left;
@@ -111,7 +111,8 @@ namespace Maxifier
 			Module1.setWindowRect(&rect);
 			startMC.Checked = Module1.g_startMC;
 			watchMC.Checked = Module1.g_watchMC;
-			startPage.SelectedIndex = Array.FindIndex(Pages, name => Module1.getPage(name) == startPageNumber());
+			int page = startPageNumber();
+			startPage.SelectedIndex = Array.FindIndex(Pages, name => Module1.getPage(name) == page);
 		}
 
 		void write(string key, string data)

@@ -27,10 +27,12 @@ static dictionary *load(const char *file)
 unsigned GetPrivateProfileStringA(const char *section, const char *name, const char *def, char *out, unsigned size, const char *file)
 {
 	char k[1024];
-	dictionary *d = load(file);
-	const char *value = d ? iniparser_getstring(d, key(k, section, name), def) : def;
+	dictionary *d;
+	const char *value;
 	if (size == 0)
 		return 0;
+	d = load(file);
+	value = d ? iniparser_getstring(d, key(k, section, name), def) : def;
 	snprintf(out, size, "%s", value ? value : "");
 	if (d)
 		iniparser_freedict(d);
