@@ -208,14 +208,9 @@ internal unsafe class Module1
 
 	internal static bool doKeyIsDown(int vKey)
 	{
-		bool isDown = false;
 		// The high bit of GetAsyncKeyState's result means the key is down right now; the low bit
 		// only reports a press since an earlier call and is ignored here.
-		if ((GetAsyncKeyState(vKey) & 0x8000) != 0)
-		{
-			isDown = true;
-		}
-		return isDown;
+		return (GetAsyncKeyState(vKey) & 0x8000) != 0;
 	}
 
 	internal static int getPage(string page)
@@ -307,12 +302,7 @@ internal unsafe class Module1
 
 	internal static int doWriteIni(sbyte* Section, sbyte* Key, sbyte* Data, sbyte* Filename)
 	{
-		int written = 0;
 		// Returns 1 on success and 0 on failure, so callers can test it as a flag.
-		if (WritePrivateProfileStringA(Section, Key, Data, Filename) != 0)
-		{
-			written = 1;
-		}
-		return written;
+		return WritePrivateProfileStringA(Section, Key, Data, Filename) != 0 ? 1 : 0;
 	}
 }
