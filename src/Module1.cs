@@ -257,8 +257,7 @@ internal unsafe class Module1
 	}
 
 	/// <summary>
-	/// Windows Forms and the COM-based media controls need a single-threaded apartment on the UI
-	/// thread.
+	/// Windows Forms needs a single-threaded apartment on the UI thread.
 	/// </summary>
 	[STAThread]
 	internal static int Main(string[] args)
